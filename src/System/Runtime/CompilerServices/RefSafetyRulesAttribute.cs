@@ -1,0 +1,15 @@
+using System;
+namespace System.Runtime.CompilerServices {
+    /// <summary>
+    /// Only one instance is allowed per module, and it is not inherited.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Module, AllowMultiple = false, Inherited = false)]
+    internal sealed class RefSafetyRulesAttribute : Attribute {
+        public readonly int Version;
+
+        public RefSafetyRulesAttribute(int version)
+        {
+            this.Version = version;
+        }
+    }
+}
