@@ -80,7 +80,10 @@ namespace Brarovo.Front.Api.UpdaterAssistant.Tests
 				{
 					Directory.Delete(path, true);
 				}
-				File.Delete(path);
+				else
+				{
+					File.Delete(path);
+				}
 			}
 		}
 
