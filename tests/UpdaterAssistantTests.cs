@@ -21,11 +21,12 @@ namespace Brarovo.Front.Api.UpdaterAssistant.Tests
 		[Fact]
 		public void UpdateApplied()
 		{
-			LayOutPayload("V6", Manifest(UpdaterFileName, "V6"), (UpdaterFileName, new byte[] { 6 }));
-			LayOutPayload("V7Preview1", Manifest(UpdaterFileName, "V7Preview1"), (UpdaterFileName, new byte[] { 7 }));
-			LayOutPayload("V8", Manifest(UpdaterFileName, "V8"), (UpdaterFileName, new byte[] { 8 }));
+			foreach (var api in new[] { "V6", "V7Preview1", "V8" })
+			{
+				LayOutPayload(api, Manifest(api), (UpdaterFileName, new byte[] { 1 }));
+			}
 			var updater = ReadUpdaterAssembly();
-			var payload = LayOutPayload("V7", Manifest(UpdaterFileName, "V7"), (UpdaterFileName, updater), ("X.nuspec_", new byte[] { 1 }));
+			var payload = LayOutPayload("V7", Manifest("V7"), (UpdaterFileName, updater), ("X.nuspec_", new byte[] { 1 }));
 			laidOut.AddRange(new[] { UpdaterFileName, "manifest.xml", "X.nuspec" }.Select(file => Path.Combine(PluginDir, file)));
 
 			var log = RunPlugin("V6", "V7", "V7Preview1");
@@ -49,7 +50,7 @@ namespace Brarovo.Front.Api.UpdaterAssistant.Tests
 		{
 			Assert.Equal(new[] { "INFO Payload for update is not found.", "INFO Shutdown." }, RunPlugin("V7"));
 
-			LayOutPayload("V8", Manifest(UpdaterFileName, "V8"), (UpdaterFileName, ReadUpdaterAssembly()));
+			LayOutPayload("V8", Manifest("V8"), (UpdaterFileName, ReadUpdaterAssembly()));
 			Assert.Equal(new[] { "INFO Payload for update is not found.", "INFO Shutdown." }, RunPlugin("V6", "V7"));
 			Assert.False(File.Exists(Path.Combine(PluginDir, UpdaterFileName)));
 		}
@@ -64,7 +65,7 @@ namespace Brarovo.Front.Api.UpdaterAssistant.Tests
 			Assert.Equal(new[] { "INFO Payload for update is not found.", "INFO Shutdown." }, log.Skip(1));
 			Directory.Delete(noFileName, true);
 
-			var notAssembly = LayOutPayload("NotAssembly", Manifest(UpdaterFileName, "V7"), (UpdaterFileName, new byte[] { 1, 2, 3 }));
+			var notAssembly = LayOutPayload("NotAssembly", Manifest("V7"), (UpdaterFileName, new byte[] { 1, 2, 3 }));
 			log = RunPlugin("V7");
 			Assert.Equal(3, log.Length);
 			Assert.Equal("INFO Payload for update: " + notAssembly, log[0]);
@@ -87,9 +88,9 @@ namespace Brarovo.Front.Api.UpdaterAssistant.Tests
 			}
 		}
 
-		private static string Manifest(string fileName, string apiVersion)
+		private static string Manifest(string apiVersion)
 		{
-			return $"<Manifest><FileName>{fileName}</FileName><ApiVersion>{apiVersion}</ApiVersion></Manifest>";
+			return $"<Manifest><FileName>{UpdaterFileName}</FileName><ApiVersion>{apiVersion}</ApiVersion></Manifest>";
 		}
 
 		private static byte[] ReadUpdaterAssembly()
