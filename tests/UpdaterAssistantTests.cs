@@ -25,6 +25,7 @@ namespace Brarovo.Front.Api.UpdaterAssistant.Tests
 			{
 				LayOutPayload(api, Manifest(api), (UpdaterFileName, new byte[] { 1 }));
 			}
+			var broken = LayOutPayload("Broken", "<Manifest><ApiVersion>V7</ApiVersion></Manifest>");
 			var updater = ReadUpdaterAssembly();
 			var payload = LayOutPayload("V7", Manifest("V7"), (UpdaterFileName, updater), ("X.nuspec_", new byte[] { 1 }));
 			laidOut.AddRange(new[] { UpdaterFileName, "manifest.xml", "X.nuspec" }.Select(file => Path.Combine(PluginDir, file)));
@@ -34,6 +35,7 @@ namespace Brarovo.Front.Api.UpdaterAssistant.Tests
 			Assert.Equal(
 				new[]
 				{
+					"ERROR Failed to load payload manifest System.InvalidOperationException: Invalid plugin manifest: " + Path.Combine(broken, "manifest.xml"),
 					"INFO Payload for update: " + payload,
 					$"INFO Update applied to {PluginDir}; callback endpoint: UpdaterAssistant/ApplyUpdateCallback",
 					"INFO Shutdown.",

@@ -133,8 +133,8 @@ namespace Brarovo.Front.Api.UpdaterAssistant
 				var payloadUpdates =
 								(from itemDir in Directory.EnumerateDirectories(WorkingDir, "*", SearchOption.TopDirectoryOnly)
 								from manifestPath in Directory.EnumerateFiles(itemDir, "manifest.xml")
-								select PayloadInfo.Create(manifestPath) into info
-								where supportedApi.Contains(info.Api)
+								select CreatePayloadInfo(manifestPath) into info
+								where info != null && supportedApi.Contains(info.Api)
 								select info)
 								.OrderByDescending(info => info.Api + "R", StringComparer.OrdinalIgnoreCase);
 
@@ -146,6 +146,20 @@ namespace Brarovo.Front.Api.UpdaterAssistant
 			}
 
 			return payload;
+		}
+
+		private static PayloadInfo CreatePayloadInfo(string manifestPath)
+		{
+			// One broken payload folder is skipped so that it does not hide a valid payload beside it.
+			try
+			{
+				return PayloadInfo.Create(manifestPath);
+			}
+			catch (Exception ex)
+			{
+				PluginContext.Log.Error("Failed to load payload manifest", ex);
+				return null;
+			}
 		}
 
 		sealed class PayloadInfo
