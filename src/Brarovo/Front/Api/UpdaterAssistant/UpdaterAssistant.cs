@@ -35,17 +35,18 @@ namespace Brarovo.Front.Api.UpdaterAssistant
 
 		private void ProcessUpdate(CancellationToken token)
 		{
+			PayloadInfo payload = null;
 			try
 			{
 				// A missing payload is reported as FileNotFoundException so it is logged as info,
 				// not as an error.
-				var payload = GetPayloadInfo() ?? throw new FileNotFoundException();
+				payload = GetPayloadInfo() ?? throw new FileNotFoundException();
 				PluginContext.Log.Info("Payload for update: " + payload.Root);
 				EnableAssemblyResolution(payload.Root);
 				Assembly.LoadFrom(payload.StartupPath);
 				InvokePayload(payload, token);
 			}
-			catch (FileNotFoundException)
+			catch (FileNotFoundException) when (payload == null)
 			{
 				PluginContext.Log.Info("Payload for update is not found.");
 			}
