@@ -105,8 +105,8 @@ namespace Brarovo.Front.Api.UpdaterAssistant
 				var asmName = new AssemblyName(args.Name);
 				// Dynamic assemblies have no location, so the executing assembly's folder is used
 				// for them instead.
-				var requestingAsm = !args.RequestingAssembly?.IsDynamic == true ? args.RequestingAssembly.Location : Assembly.GetExecutingAssembly().Location;
-				var probePaths = new[] { Path.GetDirectoryName(requestingAsm), probePath };
+				var requestingAsmLocation = !args.RequestingAssembly?.IsDynamic == true ? args.RequestingAssembly.Location : Assembly.GetExecutingAssembly().Location;
+				var probePaths = new[] { Path.GetDirectoryName(requestingAsmLocation), probePath };
 				var asmPath = probePaths.Select(dir => Path.Combine(dir, $"{asmName.Name}.dll")).FirstOrDefault(File.Exists);
 				if (asmPath != null)
 				{
