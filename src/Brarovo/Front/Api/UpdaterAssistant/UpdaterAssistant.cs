@@ -13,7 +13,7 @@ using Brarovo.Front.Api.Updater;
 namespace Brarovo.Front.Api.UpdaterAssistant
 {
 	/// <summary>
-	/// Startup does its work in the constructor: the update runs on a background task as soon as
+	/// The plugin does its work in the constructor: the update runs on a background task as soon as
 	/// the plugin is created, and the plugin shuts itself down when that task ends.
 	/// </summary>
 	[PluginLicenseModuleId(PluginLicenseModuleId)]
